@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Order plus its tickets, as one response.
+/// </summary>
+public class CompleteSalesOrderData
+{
+    public SalesOrderData order;
+    public TicketData[] tickets;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Names a field by ID.
+/// </summary>
+[System.Serializable]
+public class FieldMap
+{
+    public string FieldID;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// List of field names.
+/// </summary>
+[System.Serializable]
+public class FieldsData
+{
+    public string[] fields;
+}
