@@ -24,7 +24,7 @@ public class MyFieldButton : EnhancedScrollerCellView
         GetComponent<Button>().onClick.RemoveAllListeners();
 
         // Search Mode Button Click Actions
-        if (SearchByField.Instance.DataMode == SearchByField.SearchDataMode.Search)
+        if (SearchByField.Instance.DataMode == SearchByField.DataModes.Fields)
         {
             GetComponent<Button>().onClick.AddListener(() => 
             {

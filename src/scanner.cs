@@ -16,7 +16,7 @@ public class scanner : MonoBehaviour
     public GameObject ScannerView;
     public GameObject ScannerChildView;
     public string DOMAIN = "https://api.ticketscan.example";
-    public OrderInfoFromScanner fromScanner;
+    public OrderInfo fromScanner;
     public GameObject OrdersView;
     public GameObject MainView;
     [SerializeField]

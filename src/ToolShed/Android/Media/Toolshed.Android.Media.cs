@@ -1,0 +1,10 @@
+namespace ToolShed.Android.Media
+{
+	public class AudioAttributes
+	{
+	}
+
+	public class VibrationEffect
+	{
+	}
+}
