@@ -421,6 +421,13 @@ public class OrderInfo : MonoBehaviour
 
     }
 
+    /// <summary>
+    /// Callback of a scan's validation run: reopens the scanner, as StateManager.Reset does.
+    /// </summary>
+    public void BackToScanner() {
+        ScannerType.EnableScanner();
+    }
+
     public void BackToFieldData() {
         RemoveFieldsOnScreen();
         SelectedFields.Clear();

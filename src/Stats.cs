@@ -1,9 +1,10 @@
 using System.Collections;
+using EnhancedUI.EnhancedScroller;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class Stats : MonoBehaviour
+public class Stats : MonoBehaviour, IEnhancedScrollerDelegate
 {
     public string DOMAIN = "https://api.ticketscan.example";
     private string xAPIKey = "YOUR_API_KEY";
@@ -16,11 +17,14 @@ public class Stats : MonoBehaviour
     
     public GameObject MainContent;
     public GameObject LoadingDialog;
+    public EnhancedScroller Scroller;
+    public BarcodeCellView CellViewPrefab;
 
     private void Awake()
     {
         // AppID is read once when the object is created.
         AppID = PlayerPrefs.GetString("AppID");
+        Scroller.Delegate = this;
     }
 
     private void OnEnable()
@@ -70,11 +74,34 @@ public class Stats : MonoBehaviour
 
                 validText.text = "Valid Scans | " + valid;
                 invalidText.text = "Invalid Scans | " + invalid;
+                Scroller.ReloadData();
             }
 
             MainContent.SetActive(true);
             LoadingDialog.SetActive(false);
         }
+    }
+
+    /// <summary>
+    /// One row per downloaded scan; no download yet gives zero rows.
+    /// </summary>
+    public int GetNumberOfCells(EnhancedScroller scroller)
+    {
+        if (data != null)
+            return data.stats.Length;
+        return 0;
+    }
+
+    public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
+    {
+        return 100f;
+    }
+
+    public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)
+    {
+        BarcodeCellView cellView = scroller.GetCellView(CellViewPrefab) as BarcodeCellView;
+        cellView.SetData(data.stats[dataIndex]);
+        return cellView;
     }
 }
 
