@@ -75,6 +75,15 @@ public abstract class AppTest : IDisposable
         Until(() => Shown("Menu"));
     }
 
+    /// <summary>Opens the search, then the field's list of values, until the value is listed.</summary>
+    protected static void OpenValues(string field, string value)
+    {
+        Do("click SearchButton");
+        Until(() => Shown(field));
+        Do("click " + field);
+        Until(() => Shown(value));
+    }
+
     /// <summary>Posts to the server stand-in as the app does, for what it recorded.</summary>
     protected string Post(string path, string form)
     {

@@ -91,10 +91,7 @@ public class JobTests : AppTest
     public void ValidatesTheSelectedEntriesOfAnOrderList()
     {
         Login("123456");
-        Do("click SearchButton");
-        Until(() => Shown("NAME"));
-        Do("click NAME");
-        Until(() => Shown("Ada Lovelace"));
+        OpenValues("NAME", "Ada Lovelace");
         Do("click Ada Lovelace");
         Until(() => Shown("100000000002"));
         Assert.True(Engine.Find("100000000001").GetComponentInChildren<Toggle>().isOn);
@@ -109,10 +106,7 @@ public class JobTests : AppTest
     public void ShowsAndValidatesASalesOrder()
     {
         Login("654321");
-        Do("click SearchButton");
-        Until(() => Shown("BARCODE"));
-        Do("click BARCODE");
-        Until(() => Shown("200000000003"));
+        OpenValues("BARCODE", "200000000003");
         Do("click 200000000003");
         Until(() => Shown("SalesOrderDetails"));
         Assert.Equal("6002 Linus Pauling linus@example.org 2027-04-03 10.00",
@@ -149,10 +143,7 @@ public class JobTests : AppTest
     public void ValidatesOneValue()
     {
         Login("123456");
-        Do("click SearchButton");
-        Until(() => Shown("EVENTNAME"));
-        Do("click EVENTNAME");
-        Until(() => Shown("Jazz Night"));
+        OpenValues("EVENTNAME", "Jazz Night");
         Do("send SearchView ValidateFieldSelection Jazz Night");
         Until(() => Shown("ValidSelection"));
         Do("click ValidBackButton", "send SearchView ValidateFieldSelection SearchInput");
@@ -189,10 +180,7 @@ public class JobTests : AppTest
     public void ShowsAndClosesTheErrorPanel()
     {
         Login("111111");
-        Do("click SearchButton");
-        Until(() => Shown("NAME"));
-        Do("click NAME");
-        Until(() => Shown("Marie Curie"));
+        OpenValues("NAME", "Marie Curie");
         Do("click Marie Curie");
         Assert.Equal("No Barcode Fields Setup", Text("ErrorTitle"));
         Assert.Contains("not setup any active barcode validation fields", Text("ErrorBody"));

@@ -45,10 +45,7 @@ public class RuleTests : AppTest
     {
         Login("123456");
         Post("/api/scanner/track", "AppID=123456&barcode=100000000001");
-        Do("click SearchButton");
-        Until(() => Shown("NAME"));
-        Do("click NAME");
-        Until(() => Shown("Ada Lovelace"));
+        OpenValues("NAME", "Ada Lovelace");
         Do("click Ada Lovelace");
         Until(() => Shown("100000000002"));
         Do("click ValidateAllButton");
