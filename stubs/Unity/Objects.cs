@@ -140,7 +140,7 @@ namespace UnityEngine
     {
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent { get; private set; }
+        internal Transform parent { get; private set; }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {

@@ -7,7 +7,6 @@ namespace Vuforia
 {
     public enum PIXEL_FORMAT
     {
-        UNKNOWN_FORMAT,
         RGB888
     }
 
