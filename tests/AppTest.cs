@@ -89,6 +89,7 @@ public abstract class AppTest : IDisposable
     {
         using (WebClient client = new WebClient())
         {
+            client.Proxy = null;
             client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
             return client.UploadString(url + path, form);
         }
