@@ -190,14 +190,16 @@ namespace Backend
 
         static IEnumerable<string> Codes(JObject app)
         {
-            return app["tickets"].SelectMany(t => Fields(app, true).Select(f => (string)t[f]));
+            string[] active = Fields(app, true);
+            return app["tickets"].SelectMany(t => active.Select(f => (string)t[f]));
         }
 
         /// <summary>Records the scan; valid when the part before "~" is a code of a ticket not admitted before.</summary>
         string Track(JObject app, string barcode)
         {
             string code = barcode.Split('~')[0];
-            JToken ticket = app["tickets"].FirstOrDefault(t => Fields(app, true).Any(f => (string)t[f] == code));
+            string[] active = Fields(app, true);
+            JToken ticket = app["tickets"].FirstOrDefault(t => active.Any(f => (string)t[f] == code));
             bool valid = ticket != null && admitted.Add(app["AppID"] + "/" + ticket["ID"]);
             DateTime now = DateTime.Now;
             scans.Add(new Scan

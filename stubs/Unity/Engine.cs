@@ -366,7 +366,8 @@ namespace UnityEngine
                 case "click":
                     return Click(rest);
                 case "toggle":
-                    Toggle toggle = Find(rest) ? Find(rest).GetComponentInChildren<Toggle>() : null;
+                    GameObject target = Find(rest);
+                    Toggle toggle = target ? target.GetComponentInChildren<Toggle>() : null;
                     if (toggle == null)
                         return "no toggle on or under an active " + rest;
                     toggle.isOn = !toggle.isOn;
