@@ -89,11 +89,15 @@ public class InputScanner : MonoBehaviour
         }
         else
         {
-            // Still typing: wait again, then restart with the latest text.
+            // Still typing: wait again, then restart with the latest text. A cleared field waits
+            // for the next keystroke instead.
             yield return new WaitForSeconds(1f);
             validating = false;
             value = input.text;
-            StartCoroutine(ValidateBarcode());
+            if (value.Length >= 1)
+            {
+                StartCoroutine(ValidateBarcode());
+            }
         }
     }
 

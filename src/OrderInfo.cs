@@ -24,6 +24,7 @@ public class OrderInfo : MonoBehaviour
     List<GameObject> FieldsOnScreen = new List<GameObject>();
     List<GameObject> SelectedFields = new List<GameObject>();
     private string ValidationCallBack = "";
+    bool validatingFields;
 
     Barcodes ticketCodeData;
     string SelectedFieldID;
@@ -41,6 +42,7 @@ public class OrderInfo : MonoBehaviour
         MainContent.SetActive(false);
         SalesOrderContent.SetActive(false);
         SelectedFields.Clear();
+        validatingFields = false;
     }
 
     public void FetchBarcodeOrderInfo(string barcodeVal) {
@@ -319,6 +321,7 @@ public class OrderInfo : MonoBehaviour
         ValidateSalesOrderGraphic.SetActive(true);
         ValidateAllButton.GetComponent<Button>().interactable = false;
         ValidateSalesOrderButton.GetComponent<Button>().interactable = false;
+        validatingFields = true;
         StartCoroutine(ValidateFieldsOneAtATime());
     }
 
@@ -417,6 +420,7 @@ public class OrderInfo : MonoBehaviour
             ValidateAllButton.GetComponent<Button>().interactable = true;
             ValidateSalesOrderButton.GetComponent<Button>().interactable = true;
         }
+        validatingFields = false;
         yield return null;
 
     }
@@ -442,9 +446,15 @@ public class OrderInfo : MonoBehaviour
 
     /// <summary>
     /// Keeps SelectedFields in step with each toggle, and enables both validate buttons only while
-    /// at least one entry is selected.
+    /// at least one entry is selected. During a validation run the selection stays as it is and the
+    /// toggle is set back to match it.
     /// </summary>
     void ToggleSelectedField(GameObject myField, Toggle myToggle) {
+
+        if(validatingFields) {
+            myToggle.isOn = SelectedFields.Contains(myField);
+            return;
+        }
 
         if(myToggle.isOn) {
             SelectedFields.Add(myField);
@@ -463,13 +473,14 @@ public class OrderInfo : MonoBehaviour
 
     /// <summary>
     /// Destroys every entry built by either list view. A fresh list replaces the old one, so later
-    /// adds start from empty.
+    /// adds start from empty, and a validation run over the old entries no longer holds the toggles.
     /// </summary>
     public void RemoveFieldsOnScreen() {
         foreach(GameObject field in FieldsOnScreen) {
             Destroy(field);
         }
         FieldsOnScreen = new List<GameObject>();
+        validatingFields = false;
     }
 
     string SterilizeBarcodeVal(string barcodeVal) {

@@ -59,6 +59,7 @@ public class SearchByField : MonoBehaviour, IEnhancedScrollerDelegate
 
     public bool Searching;
     private string AppID;
+    private IEnumerator fieldsDownload;
 
     private void Awake()
     {
@@ -75,12 +76,12 @@ public class SearchByField : MonoBehaviour, IEnhancedScrollerDelegate
         scrollerBG.color = AppManager.Instance.mainViewSolidBG.color;
         // Every enable downloads the field list again, so reopening the panel always starts in
         // Fields mode.
-        StartCoroutine(DownloadAvailableFields());
+        StartCoroutine(fieldsDownload = DownloadAvailableFields());
     }
 
     public void RevertToFields()
     {
-        StartCoroutine(DownloadAvailableFields());
+        StartCoroutine(fieldsDownload = DownloadAvailableFields());
     }
 
     /// <summary>
@@ -207,7 +208,7 @@ public class SearchByField : MonoBehaviour, IEnhancedScrollerDelegate
     public void BackToPreviousFieldData()
     {
         ShowFieldsPanel(true, false);
-        StopCoroutine(DownloadAvailableFields());
+        StopCoroutine(fieldsDownload);
         StartCoroutine(DownloadFieldData(SelectedFieldID));
     }
 

@@ -63,7 +63,11 @@ public class JobTests : AppTest
     public void ScansWithAHardwareScanner()
     {
         Login("123456");
-        Do("click KeyboardButton", "type 100000000003");
+        Do("click KeyboardButton", "type 12");
+        Engine.Find("ScanInput").GetComponent<TMP_InputField>().text = "";
+        Engine.RunFor(3.5f);
+        Assert.False(Shown("ScanResult") || Shown("LoadingDialog"));
+        Do("type 100000000003");
         Until(() => Shown("100000000003"));
         Until(() => Shown("CameraScanner"), 6);
         Do("click CameraBackButton", "click KeyboardButton", "type 7");
@@ -95,7 +99,9 @@ public class JobTests : AppTest
         Do("click Ada Lovelace");
         Until(() => Shown("100000000002"));
         Assert.True(Engine.Find("100000000001").GetComponentInChildren<Toggle>().isOn);
-        Do("toggle 100000000002", "click ValidateAllButton");
+        Do("toggle 100000000002", "click ValidateAllButton", "toggle 100000000002");
+        Assert.False(Engine.Find("100000000002").GetComponentInChildren<Toggle>().isOn);
+        Assert.False(Engine.Find("ValidateAllButton").GetComponent<Button>().interactable);
         Until(() => !Shown("100000000001") && Shown("100000000002"));
         Until(() => Shown("Alan Turing"), 3);
         stat[] stats = JsonUtility.FromJson<StatsData>(Post("/api/scanner/stats", "AppID=123456")).stats;
