@@ -48,47 +48,47 @@ public class AppManager : MonoBehaviour
             // Update Sales Order Enabled
             salesOrderEnabled = data.salesOrder;
 
-            if (!ColorUtility.TryParseHtmlString(data.header, out Color temp))
+            if (!ColorUtility.TryParseHtmlString(data.header, out Color headerColor))
             {
                 // Fallback used when the server colour is missing or not a valid HTML colour
                 // string.
-                temp = new Color(55f / 255f, 67f / 255f, 108f / 255f);
+                headerColor = new Color(55f / 255f, 67f / 255f, 108f / 255f);
             }
-            header.color = temp;
-            errorPanel.panelHeader.color = temp;
-            if (!ColorUtility.TryParseHtmlString(data.footer, out Color temp2))
+            header.color = headerColor;
+            errorPanel.panelHeader.color = headerColor;
+            if (!ColorUtility.TryParseHtmlString(data.footer, out Color footerColor))
             {
-                temp2 = new Color(55f / 255f, 67f / 255f, 108f / 255f);
+                footerColor = new Color(55f / 255f, 67f / 255f, 108f / 255f);
             }
-            footer.color = temp2;
-            if (!ColorUtility.TryParseHtmlString(data.button, out Color temp3))
+            footer.color = footerColor;
+            if (!ColorUtility.TryParseHtmlString(data.button, out Color buttonColor))
             {
-                temp3 = new Color(55f / 255f, 67f / 255f, 108f / 255f);
+                buttonColor = new Color(55f / 255f, 67f / 255f, 108f / 255f);
             }
 
             // A null background keeps the solid background in whatever state it already has; an
             // unparsable one hides it.
             if (data.background != null)
             {
-                if (!ColorUtility.TryParseHtmlString(data.background, out Color bg_temp))
+                if (!ColorUtility.TryParseHtmlString(data.background, out Color backgroundColor))
                 {
                     mainViewSolidBG.gameObject.SetActive(false);
                 }
                 else
                 {
-                    mainViewSolidBG.color = bg_temp;
+                    mainViewSolidBG.color = backgroundColor;
                     mainViewSolidBG.gameObject.SetActive(true);
                 }
             }
             foreach (Image im in AllButtons)
             {
-                im.color = temp3;
+                im.color = buttonColor;
             }
 
             Image[] fieldTemplateColor = FieldTemplate.GetComponentsInChildren<Image>(true);
             // Relies on the template's child order: the fifth Image, counting inactive ones, is
             // the one tinted.
-            fieldTemplateColor[4].color = temp3;
+            fieldTemplateColor[4].color = buttonColor;
 
             //Assembles a list of fields set to active.
             foreach (FieldsConfig field in data.fields)
@@ -107,7 +107,7 @@ public class AppManager : MonoBehaviour
             {
                 if (im.name == "SymbolBg")
                 {
-                    im.color = temp3;
+                    im.color = buttonColor;
                 }
             }
         }
