@@ -73,7 +73,6 @@ public class OrderInfo : MonoBehaviour
             // A failed field lookup shows the invalid-barcode panel with the cleaned value, and no
             // order lookup happens.
             if(webRequest.isNetworkError || webRequest.isHttpError) {
-                string error = webRequest.downloadHandler.text;
                 MainContent.SetActive(false);
                 LoadingDialog.SetActive(false);
                 InvalidBarcode.text = barcodeVal;
@@ -156,8 +155,7 @@ public class OrderInfo : MonoBehaviour
 
                         //Make Instance of ticket template
                         //then set parent of new ticket to Scrollview content so they're properly organized
-                        Vector3 NoPosition = new Vector3(0, 0, 0);
-                        GameObject myTicket = Instantiate(TicketTemplate, NoPosition, Quaternion.identity);
+                        GameObject myTicket = Instantiate(TicketTemplate, Vector3.zero, Quaternion.identity);
                         // Passing false keeps the template's local layout values instead of its
                         // world position, so the scroll view layout can place the item.
                         myTicket.transform.SetParent(UIContent.transform, false);
@@ -257,15 +255,14 @@ public class OrderInfo : MonoBehaviour
 
                         //Make Instance of field template
                         //then set parent of new field to Scrollview content so they're properly organized
-                        Vector3 NoPosition = new Vector3(0, 0, 0);
-                        GameObject myField = Instantiate(FieldTemplate, NoPosition, Quaternion.identity);
+                        GameObject myField = Instantiate(FieldTemplate, Vector3.zero, Quaternion.identity);
                         myField.transform.SetParent(UIContent.transform, false);
 
                         //set data of the new Field
                         //I want to change the name to Code here since we use it later when validating codes
-                        myField.name = ticket.code.ToString();
+                        myField.name = ticket.code;
                         MyFieldButton myFieldData = myField.GetComponent<MyFieldButton>();
-                        myFieldData.FieldButtonText.SetText(ticket.code.ToString());
+                        myFieldData.FieldButtonText.SetText(ticket.code);
                         myFieldData.FieldToggle.gameObject.SetActive(true);
                         // Entries start selected. Setting isOn before adding the listener avoids
                         // an extra ToggleSelectedField call during setup.
@@ -347,7 +344,6 @@ public class OrderInfo : MonoBehaviour
                 webRequest.SetRequestHeader("x-api-key", xAPIKey);
                 yield return webRequest.SendWebRequest();
                 if(webRequest.isNetworkError || webRequest.isHttpError) {
-                    string error = webRequest.downloadHandler.text;
                     MyFieldButton myFieldData = myField.GetComponent<MyFieldButton>();
                     myFieldData.FieldToggle.gameObject.SetActive(false);
                     myFieldData.ValidationFailImage.SetActive(true);

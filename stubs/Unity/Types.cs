@@ -21,6 +21,8 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
+
+        public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
     }
 
     /// <summary>Keeps the Euler angles it was made from; nothing here turns anything.</summary>
