@@ -41,7 +41,7 @@ public class SearchByField : MonoBehaviour, IEnhancedScrollerDelegate
     [Header("Search Results")]
     public List<Field> SearchResponse = new List<Field>();
 
-    RenderSize ListCap = new RenderSize() { };
+    RenderSize ListCap = new RenderSize();
     private string SelectedFieldID;
 
     [SerializeField]
@@ -344,11 +344,11 @@ public class SearchByField : MonoBehaviour, IEnhancedScrollerDelegate
             for (int i = 0; i < data.fields.Length; i++)
             {
                 // A fixed en-US culture keeps lowercasing the same on every device locale.
-                string doFilter = srcInput.text.ToLower(new CultureInfo("en-US", false));
+                string query = srcInput.text.ToLower(new CultureInfo("en-US", false));
                 string subject = data.fields[i].ToLower(new CultureInfo("en-US", false));
-                if (doFilter != "")
+                if (query != "")
                 {
-                    if (subject.Contains(doFilter))
+                    if (subject.Contains(query))
                     {
                         dataList.Add(data.fields[i]);
                     }
@@ -380,11 +380,11 @@ public class SearchByField : MonoBehaviour, IEnhancedScrollerDelegate
             fieldList = new List<Field>();
             for (int i = 0; i < response.data.Length; i++)
             {
-                string doFilter = srcInput.text.ToLower(new CultureInfo("en-US", false));
+                string query = srcInput.text.ToLower(new CultureInfo("en-US", false));
                 string subject = response.data[i].value.ToLower(new CultureInfo("en-US", false));
-                if (doFilter != "")
+                if (query != "")
                 {
-                    if (subject.Contains(doFilter))
+                    if (subject.Contains(query))
                     {
                         fieldList.Add(response.data[i]);
                     }
