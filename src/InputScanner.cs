@@ -89,15 +89,12 @@ public class InputScanner : MonoBehaviour
         }
         else
         {
-            // Still typing: wait again, then restart with the latest text. A cleared field waits
-            // for the next keystroke instead.
+            // Still typing: wait again, then restart with the latest text through the keystroke
+            // check, so a cleared field waits for the next keystroke instead.
             yield return new WaitForSeconds(1f);
             validating = false;
             value = input.text;
-            if (value.Length >= 1)
-            {
-                StartCoroutine(ValidateBarcode());
-            }
+            ValueChangeCheck();
         }
     }
 
